@@ -600,7 +600,7 @@ namespace NotepadPB_DotNet
 		}
 		private string BeautifyPBThirdPass(string source)
 		{
-			string[] lines = source.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+			string[] lines = source.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 
 			// Third Pass - add/remove space above different keywords
 			StringBuilder sb = new StringBuilder();
@@ -692,7 +692,7 @@ namespace NotepadPB_DotNet
 
 		private string BeautifyPBForthPass(string source)
 		{
-			string[] lines = source.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+			string[] lines = source.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 			// Fourth Pass - Remove empty lines between one-liner IFs and comment at beginning of block
 			StringBuilder sb = new StringBuilder();
 			int i = 0;
