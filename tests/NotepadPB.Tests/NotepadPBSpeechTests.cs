@@ -63,7 +63,7 @@ namespace NotepadPB_Tests
             speech.Pause();
             WaitFor(() => StateOf(first) == 'T');
             speech.Resume();
-            WaitFor(() => "RSD".IndexOf(StateOf(first)) >= 0);
+            WaitFor(() => "RSD".Contains(StateOf(first)));
 
             speech.SpeakAsync("");
             Assert.Equal(first, Assert.Single(Readers()).Key);
