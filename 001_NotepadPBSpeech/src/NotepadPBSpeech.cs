@@ -17,7 +17,7 @@ namespace NotepadPB_Speech
             // Disposing the old synthesizer ends any reading still in progress, so a new call
             // replaces it rather than queuing behind it. A null or empty text returns early and
             // leaves current reading untouched.
-            reader.Dispose();
+            reader?.Dispose();
             reader = new SpeechSynthesizer();
             reader.SpeakAsync(text);
         }
@@ -37,9 +37,10 @@ namespace NotepadPB_Speech
         }
         public void Stop()
         {
-            // Stop disposes the synthesizer without creating a new one; the next SpeakAsync
-            // replaces it.
+            // Stop disposes the synthesizer and drops it, so Pause and Resume do nothing until the
+            // next SpeakAsync creates a new one.
             reader?.Dispose();
+            reader = null;
         }
     }
 }

@@ -16,11 +16,16 @@ namespace System.Speech.Synthesis
     {
         Process speaker;
         bool paused;
+        bool disposed;
 
         public SynthesizerState State
         {
             get
             {
+                if (disposed)
+                {
+                    throw new ObjectDisposedException(nameof(SpeechSynthesizer));
+                }
                 if (speaker == null || speaker.HasExited)
                 {
                     return SynthesizerState.Ready;
@@ -51,6 +56,7 @@ namespace System.Speech.Synthesis
 
         public void Dispose()
         {
+            disposed = true;
             if (speaker != null && !speaker.HasExited)
             {
                 speaker.Kill();

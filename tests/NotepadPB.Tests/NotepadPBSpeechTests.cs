@@ -75,6 +75,12 @@ namespace NotepadPB_Tests
 
             speech.Stop();
             Assert.Empty(Readers());
+
+            speech.Pause();
+            speech.Resume();
+            speech.SpeakAsync(Sentence);
+            Assert.Single(Readers());
+            speech.Stop();
         }
     }
 }
