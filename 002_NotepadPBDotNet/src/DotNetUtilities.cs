@@ -251,6 +251,8 @@ namespace NotepadPB_DotNet
 			// them.
 			string[] values = source.Split(new string[] { " ", "\t" }, StringSplitOptions.None);
 			List<string> lst = new List<string>();
+			// Tokens that stood with no space after them in the code, such as abc in "abc"
+			HashSet<int> gluedToNext = new HashSet<int>();
 			StringBuilder sb = new StringBuilder();
 			int i = 0; // counter
 			int indent = 0;  // the intent. default is at 0
@@ -272,6 +274,7 @@ namespace NotepadPB_DotNet
 					// token that is only a quote character falls through and is added as is.
 					if (val.Length > 1)
 					{
+						int firstPiece = lst.Count;
 						string partialVal = string.Empty;
 						for (int handleInnerQuote = 0; handleInnerQuote < val.Length; handleInnerQuote++)
 						{
@@ -302,8 +305,15 @@ namespace NotepadPB_DotNet
 						{
 							lst.Add(partialVal);
 						}
+						gluedToNext.UnionWith(Enumerable.Range(firstPiece, lst.Count - 1 - firstPiece));
 						continue;
 					}
+				}
+				if (val == "//" || val == "/*" || val == "*/")
+				{
+					// The space added before a comment marker is not the code's own, which matters
+					// inside a string, such as "http://x".
+					gluedToNext.Add(lst.Count - 1);
 				}
 				lst.Add(val);
 			}
@@ -401,10 +411,10 @@ namespace NotepadPB_DotNet
 				}
 				else if (val == "'")
 				{
-					// A quote directly after a tilde token is the escape sequence, so it does not
-					// open or close a string. A quote of the other kind inside an open string is
-					// also ignored.
-					if (lastWordParm != "~") 
+					// A quote directly after a token ending in an odd run of tildes is the escape
+					// sequence, so it does not open or close a string. A quote of the other kind
+					// inside an open string, or any quote in a comment, is also ignored.
+					if ((lastWordParm.Length - lastWordParm.TrimEnd('~').Length) % 2 == 0 && !inSingleLineComment && !inBlockComment) 
 					{
 						// ~' is not an escape char for quote beginning, just the tilde bit
 						if (inSingleQuote)
@@ -425,11 +435,22 @@ namespace NotepadPB_DotNet
 							}
 						}
 					}
+					if (onNewLine)
+					{
+						// Backtab is enabled
+						sb.Append(Repeat("\t", indent));
+						onNewLine = false;
+					}
 					sb.Append(val);
+					if (!gluedToNext.Contains(i) && NextVal != "\r\n")
+					{
+						// A space after the quote in the code is written back
+						sb.Append(" ");
+					}
 				}
 				else if (val == "\"")
 				{
-					if (lastWordParm != "~") 
+					if ((lastWordParm.Length - lastWordParm.TrimEnd('~').Length) % 2 == 0 && !inSingleLineComment && !inBlockComment) 
 					{
 						// ~" is not an escape char for quote beginning, just the tilde bit
 						if (inDoubleQuote)
@@ -450,7 +471,18 @@ namespace NotepadPB_DotNet
 							}
 						}
 					}
+					if (onNewLine)
+					{
+						// Backtab is enabled
+						sb.Append(Repeat("\t", indent));
+						onNewLine = false;
+					}
 					sb.Append(val);
+					if (!gluedToNext.Contains(i) && NextVal != "\r\n")
+					{
+						// A space after the quote in the code is written back
+						sb.Append(" ");
+					}
 				}
 				else if (val == "\r" || val == "\n" || val == "\r\n")
 				{
@@ -466,7 +498,8 @@ namespace NotepadPB_DotNet
 						sb.Append(Repeat("\t", indent));
 					}
 					sb.Append(val);
-					inSingleLineComment = true;
+					// Inside a string "//" starts no comment
+					inSingleLineComment = !inQuotes;
 					onNewLine = false;
 				}
 				else if (val == "/*")
@@ -477,7 +510,7 @@ namespace NotepadPB_DotNet
 						sb.Append(Repeat("\t", indent));
 					}
 					sb.Append(val);
-					inBlockComment = true;
+					inBlockComment = !inQuotes;
 					onNewLine = false;
 				}
 				else if (val == "*/")
@@ -506,15 +539,15 @@ namespace NotepadPB_DotNet
 						sb.Append(val);
 						if (inQuotes)
 						{
-							// Inside a string no space is added before the closing quote, so "abc"
+							// Inside a string a space is added only where the code had one, so "abc"
 							// does not become "abc ".
 							if (i < fixedPB.Length - 1)
 							{
-								if (inDoubleQuote && fixedPB[i + 1] != "\"")
+								if (inDoubleQuote && !gluedToNext.Contains(i))
 								{
 									sb.Append(" ");
 								}
-								if (inSingleQuote && fixedPB[i + 1] != "'")
+								if (inSingleQuote && !gluedToNext.Contains(i))
 								{
 									sb.Append(" ");
 								}

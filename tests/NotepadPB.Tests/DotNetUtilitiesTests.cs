@@ -113,15 +113,22 @@ namespace NotepadPB_Tests
 		[Fact]
 		public void BeautifyPB_PadsContinuationLineUnderKeyword()
 		{
-			AssertBeautified("if li_a > 0 and &\r\nli_b > 0 then\r\nli_c = 1\r\nend if\r\n",
-				"IF li_a > 0 AND & ", "   li_b > 0 THEN ", "\tli_c = 1 ", "END IF ");
+			AssertBeautified("if li_a > 0 and &\r\nli_b > 0 then\r\nli_c = 1\r\nls_s = \"a\" + &\r\n\"b\"\r\nend if\r\n",
+				"IF li_a > 0 AND & ", "   li_b > 0 THEN ", "\tli_c = 1 ", "\tls_s = \"a\" + & ", "\t\"b\"", "END IF ");
 		}
 
 		[Fact]
 		public void BeautifyPB_LeavesTextInQuotes()
 		{
-			AssertBeautified("ls_s = \"if  then end\"\r\nls_s = 'for x'\r\n",
-				"ls_s = \"if  then end\"", "ls_s = 'for x'");
+			AssertBeautified("ls_s = \" it's \" + \"say ~\"hi~\"\" + 'http://x'\r\nls_s = \"if  then end\"\r\nls_s = 'for x'\r\n",
+				"ls_s = \" it's \" + \"say ~\"hi~\"\" + 'http://x'", "ls_s = \"if  then end\"", "ls_s = 'for x'");
+		}
+
+		[Fact]
+		public void BeautifyPB_IgnoresQuotesInComments()
+		{
+			AssertBeautified("// it's\r\n/* don't */\r\nif li_a > 0 then\r\nli_b = 1\r\nend if\r\n",
+				"//it 's ", "/*don 't */", "", "IF li_a > 0 THEN ", "\tli_b = 1 ", "END IF ");
 		}
 
 		[Fact]
