@@ -319,7 +319,6 @@ namespace NotepadPB_DotNet
 			}
 			// First Pass - Add tabs and uppercase keywords
 			var fixedPB = lst.ToArray();
-			var intLength = Enumerable.Count(fixedPB);
 			foreach (string val in fixedPB)
 			{
 				NextVal = string.Empty;
@@ -640,7 +639,6 @@ namespace NotepadPB_DotNet
 			string prevLine = string.Empty;
 			string prevLeadingWord = string.Empty;
 			string leadingWord = string.Empty;
-			string parsedLineTemp = string.Empty;
 			string endingWord = string.Empty;
 			string nextEndingWord = string.Empty;
 			string nextLeadingWord = string.Empty;
